@@ -134,14 +134,14 @@ namespace WpfApp5
             //mkv出力用
             string mkv_path = mp4_path;
             //拡張子を．mp4でなくmkvにしておきます。
-            mkv_path = System.Text.RegularExpressions.Regex.Replace(mkv_path, ".(mp4|webm)$", ".mkv");
+            mkv_path = System.IO.Path.ChangeExtension(mkv_path, ".mkv");
 
 
 
 
             //拡張子を置き換えてtest.vttかtest.srt
-            Keta = System.Text.RegularExpressions.Regex.Replace(Keta, ".(mp4|webm|mkv)$", ".vtt");
-            Keta_srt = System.Text.RegularExpressions.Regex.Replace(Keta_srt, ".(mp4|webm|mkv)$", ".srt");
+            Keta = System.IO.Path.ChangeExtension(Keta, ".vtt");
+            Keta_srt = System.IO.Path.ChangeExtension(Keta_srt, ".srt");
 
             //vttかsrt拡張子で存在したら採用
             if (System.IO.File.Exists(Keta_srt) == true)
@@ -177,12 +177,12 @@ namespace WpfApp5
             System.Console.WriteLine(sub);
             System.Console.WriteLine(temporary_sub_path);
 
-            if (System.IO.File.Exists(temporary_sub_path) == false)
+            if (System.IO.File.Exists(temporary_sub_path) == false || string.Equals(System.IO.Path.GetFullPath(temporary_sub_path), System.IO.Path.GetFullPath(sub), StringComparison.OrdinalIgnoreCase) == false)
             {
 
                 try
                 {
-                    System.IO.File.Copy(sub, temporary_sub_path);
+                    System.IO.File.Copy(sub, temporary_sub_path, true);
                 }
                 catch (Exception e)
                 {
@@ -259,7 +259,10 @@ namespace WpfApp5
 
                 //ビットレートを指定
                 string option_bit = "";
-                option_bit = " -b:v " + V_bit;
+                if (string.IsNullOrEmpty(V_bit) == false)
+                {
+                    option_bit = " -b:v " + V_bit;
+                }
 
                 _Form1.Dispatcher.Invoke(new Action(() =>
                 {
