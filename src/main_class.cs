@@ -16,7 +16,7 @@ namespace WpfApp5
         delegate void del_mes(string mes_del, int select);
 
         //--------------------------------------------------------
-        private string ffprog_audio(string path)
+        private string ffprobe_audio(string path)
         //--------------------------------------------------------
         {
 
@@ -57,7 +57,7 @@ namespace WpfApp5
             return regexp_class.reg_chu_kan(kekka, "bit_rate=([0-9]+)");
         }
         //--------------------------------------------------------
-        private string ffprog_video(string path)
+        private string ffprobe_video(string path)
         //--------------------------------------------------------
         {
             string kekka = "";
@@ -116,19 +116,19 @@ namespace WpfApp5
             _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), new object[] { path + "のビデオのビットレートを取得します。", 2 });
             //ビデオのビットレートを取得
 
-            V_bit = ffprog_video(path);
+            V_bit = ffprobe_video(path);
             //拡張子をvtt、srtにしてファイルの存在判定用パス
-            string Keta = path;     //拡張子を置き換え用
-            string Keta_srt = path; //拡張子を置き換え用
+            string vtt_path = path;     //拡張子を置き換え用
+            string srt_path = path; //拡張子を置き換え用
             string sub = "";
 
 
             //出力mp4ファイル名
             string mp4_path = path;
-            string keyword_2 = System.IO.Path.GetFileName(path);
+            string file_name = System.IO.Path.GetFileName(path);
             string nowdir = Environment.CurrentDirectory;
-            string keyword_3 = "sub_" + keyword_2;
-            mp4_path = mp4_path.Replace(keyword_2, keyword_3);
+            string sub_file_name = "sub_" + file_name;
+            mp4_path = mp4_path.Replace(file_name, sub_file_name);
 
 
             //mkv出力用
@@ -140,17 +140,17 @@ namespace WpfApp5
 
 
             //拡張子を置き換えてtest.vttかtest.srt
-            Keta = System.IO.Path.ChangeExtension(Keta, ".vtt");
-            Keta_srt = System.IO.Path.ChangeExtension(Keta_srt, ".srt");
+            vtt_path = System.IO.Path.ChangeExtension(vtt_path, ".vtt");
+            srt_path = System.IO.Path.ChangeExtension(srt_path, ".srt");
 
             //vttかsrt拡張子で存在したら採用
-            if (System.IO.File.Exists(Keta_srt) == true)
+            if (System.IO.File.Exists(srt_path) == true)
             {
-                sub = Keta_srt; //srtファイルに置き換える
+                sub = srt_path; //srtファイルに置き換える
             }
-            if (System.IO.File.Exists(Keta) == true)
+            if (System.IO.File.Exists(vtt_path) == true)
             {
-                sub = Keta; //vttファイルに置き換える
+                sub = vtt_path; //vttファイルに置き換える
             }
 
 
@@ -293,8 +293,8 @@ namespace WpfApp5
                 {
                     if (_Form1.check_error.IsChecked == true)
                     {
-                        string ERROR = p.StandardError.ReadToEnd();
-                        _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), new object[] { ERROR, 2 });
+                        string error_text = p.StandardError.ReadToEnd();
+                        _Form1.Dispatcher.Invoke(new del_mes(_Form1.textbox_add), new object[] { error_text, 2 });
                     }
                 }));
             }
