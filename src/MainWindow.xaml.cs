@@ -26,10 +26,10 @@ namespace WpfApp5
             this.InitializeComponent();
             this.Loaded += new RoutedEventHandler(Form1_Load);
             //終了時イベントハンドラを設定
-            this.Closed += new EventHandler(formClosing);
+            this.Closed += new EventHandler(formClosed);
         }
 
-        private void formClosing(object sender, EventArgs e)
+        private void formClosed(object sender, EventArgs e)
         {
             save_config_file();
         }
@@ -106,7 +106,7 @@ namespace WpfApp5
 
                     appSettingsSection.Settings["フォントスタイル"].Value = text_font.Text;
 
-                    if (radio_sqv.IsChecked == true)
+                    if (radio_qsv.IsChecked == true)
                     {
                         select = 1;
                     }
@@ -175,7 +175,7 @@ namespace WpfApp5
                     int select = int.Parse(values[0].ToString());
                     if (select == 1)
                     {
-                        radio_sqv.IsChecked = true;
+                        radio_qsv.IsChecked = true;
                     }
                     if (select == 2)
                     {
@@ -257,8 +257,8 @@ namespace WpfApp5
 
             if (String.IsNullOrEmpty(strFileName[0]) == false)
             {
-                Thread Thread3 = new Thread(new ThreadStart(start_thread));
-                Thread3.Start();
+                Thread work_thread = new Thread(new ThreadStart(start_thread));
+                work_thread.Start();
 
             }
         }
@@ -280,7 +280,7 @@ namespace WpfApp5
                 int select = int.Parse(values[0].ToString());
                 if (select == 1)
                 {
-                    radio_sqv.IsChecked = true;
+                    radio_qsv.IsChecked = true;
                 }
                 if (select == 2)
                 {
