@@ -169,10 +169,9 @@ namespace WpfApp5
                 {
                     NameValueCollection appSettings = ConfigurationManager.AppSettings;
                     String[] values = null;
-                    bool_to_text conv = new bool_to_text();
 
                     values = appSettings.GetValues("エンコーダー");
-                    int select = int.Parse(values[0].ToString());
+                    int select = int.Parse(values[0]);
                     if (select == 1)
                     {
                         radio_qsv.IsChecked = true;
@@ -203,16 +202,16 @@ namespace WpfApp5
                     }
 
                     values = appSettings.GetValues("フォントカスタム");
-                    check_font.IsChecked = bool_to_text.to_bool(values[0].ToString());
+                    check_font.IsChecked = bool_to_text.to_bool(values[0]);
 
                     values = appSettings.GetValues("エラー取得");
-                    check_error.IsChecked = bool_to_text.to_bool(values[0].ToString());
+                    check_error.IsChecked = bool_to_text.to_bool(values[0]);
 
                     values = appSettings.GetValues("フォントカスタム");
-                    check_font.IsChecked = bool_to_text.to_bool(values[0].ToString());
+                    check_font.IsChecked = bool_to_text.to_bool(values[0]);
 
                     values = appSettings.GetValues("フォントスタイル");
-                    text_font.Text = values[0].ToString();
+                    text_font.Text = values[0];
                 }
                 catch (Exception ex)
                 {
@@ -274,10 +273,9 @@ namespace WpfApp5
             {
                 NameValueCollection appSettings = ConfigurationManager.AppSettings;
                 String[] values = null;
-                bool_to_text conv = new bool_to_text();
 
                 values = appSettings.GetValues("エンコーダー");
-                int select = int.Parse(values[0].ToString());
+                int select = int.Parse(values[0]);
                 if (select == 1)
                 {
                     radio_qsv.IsChecked = true;

@@ -336,7 +336,7 @@ namespace WpfApp5
 
             try
             {
-                flag_1 = bool_to_text.to_bool(ConfigurationManager.AppSettings.GetValues(keyword)[0].ToString());
+                flag_1 = bool_to_text.to_bool(ConfigurationManager.AppSettings.GetValues(keyword)[0]);
             }
             catch (Exception ex)
             {
@@ -352,7 +352,7 @@ namespace WpfApp5
 
             try
             {
-                num_1 = int.Parse(ConfigurationManager.AppSettings.GetValues(keyword)[0].ToString());
+                num_1 = int.Parse(ConfigurationManager.AppSettings.GetValues(keyword)[0]);
             }
             catch (Exception ex)
             {
@@ -366,7 +366,7 @@ namespace WpfApp5
 
             try
             {
-                str_1 = ConfigurationManager.AppSettings.GetValues(keyword)[0].ToString();
+                str_1 = ConfigurationManager.AppSettings.GetValues(keyword)[0];
             }
             catch (Exception ex)
             {
