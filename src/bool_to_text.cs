@@ -18,15 +18,15 @@ namespace WpfApp5
             return answer;
         }
         //-----------------------------------
-        public static string to_st(bool text)
+        public static string to_st(bool flag)
         //-----------------------------------
         {
             string answer = "";
-            if(text == true)
+            if(flag == true)
             {
                 answer = "1";
             }
-            if (text == false)
+            if (flag == false)
             {
                 answer = "0";
 
